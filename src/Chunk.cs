@@ -830,7 +830,7 @@ public class Chunk : MonoBehaviour {
 		Chunk c;
 		if (chunks.TryGetValue (chunkPos, out c)) {
 
-			return c.blocks [(int)(pos.x%8), (int)(pos.y), (int)(pos.z%8)];
+			return c.blocks [(int)(pos.x - chunkPos.x * 8), (int)(pos.y), (int)(pos.z - chunkPos.z * 8)];
 
 		} else {
 			return 0;

@@ -21,6 +21,16 @@ static class Game
         return folder;
     }
 
+    // Hosts, waits until every chunk around the player has its mesh, then lets the player land.
+    public static PlayerMovement Host()
+    {
+        Load();
+        EngineLoop.Enter("Host");
+        for (int i = 0; i < 300 && (Chunk.chunks == null || !Chunk.isInited()); i++) EngineLoop.Step(1);
+        EngineLoop.Step(60);
+        return Find<PlayerMovement>();
+    }
+
     public static T Find<T>() where T : class
     {
         return GameObject.all.Where(g => g.live).Select(g => g.GetComponent<T>()).First(c => c != null);

@@ -177,7 +177,8 @@ namespace UnityEngine
             Vector3 old = transform.position, next = old + motion;
             float top = Math.Max(old.y, next.y) + 1;
             Ray down = new Ray(new Vector3(next.x, top, next.z), Vector3.down);
-            isGrounded = Physics.Raycast(down, out RaycastHit hit, top - (next.y - 1));
+            // A thousandth more, so that rounding does not lift it off a slope it stands on.
+            isGrounded = Physics.Raycast(down, out RaycastHit hit, top - (next.y - 1) + 0.001f);
             if (isGrounded)
             {
                 next.y = hit.point.y + 1;
