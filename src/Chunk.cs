@@ -954,6 +954,7 @@ public class Chunk : MonoBehaviour {
 		p.x = (int)Mathf.Floor(p.x + 0.5f);
 		p.y = (int)Mathf.Floor(p.y + 0.5f);
 		p.z = (int)Mathf.Floor(p.z + 0.5f);
+		Vector3 cell = p;
 
 
         Vector3 chunkPos = getChunkId(p);
@@ -965,8 +966,8 @@ public class Chunk : MonoBehaviour {
                 chunks[chunkPos].blocks[(int)p.x, (int)p.y, (int)p.z] = type;
                 if(!updatedchunks.Contains(chunks[chunkPos]))updatedchunks.Add(chunks[chunkPos]);
 
-                // The edit is logged with the unrounded hit position, not the rounded cell.
-                differs.Add(new Differ((int)pos.x,(int)pos.y,(int)pos.z,(int)type));
+                // The edit is logged with the edited cell, as setBlockAt replays it.
+                differs.Add(new Differ((int)cell.x,(int)cell.y,(int)cell.z,(int)type));
 
 
 
@@ -1028,8 +1029,8 @@ public class Chunk : MonoBehaviour {
 				
 			}
 		}
-        giveup = 0;
-		return p + transform.position;
+        if (enghost) giveup = 0;
+		return cell;
 
 	}
 

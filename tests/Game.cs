@@ -31,6 +31,33 @@ static class Game
         return Find<PlayerMovement>();
     }
 
+    // The block type at a world cell.
+    public static int Block(Vector3 cell)
+    {
+        Chunk c = Chunk.chunks[Chunk.getChunkId(cell)];
+        Vector3 p = cell - c.transform.position;
+        return c.blocks[(int)p.x, (int)p.y, (int)p.z];
+    }
+
+    // Where a click at that pixel hits, as Put casts it.
+    public static RaycastHit Aim(float x, float y)
+    {
+        Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(x, y, 0)), out RaycastHit hit, 100);
+        return hit;
+    }
+
+    public static Vector3 Round(Vector3 p)
+    {
+        return new Vector3(Mathf.Round(p.x), Mathf.Round(p.y), Mathf.Round(p.z));
+    }
+
+    public static void Click(string item, float x, float y)
+    {
+        EngineLoop.Enter(item);
+        EngineLoop.Enter("click " + x + " " + y);
+        EngineLoop.Step(3);
+    }
+
     public static T Find<T>() where T : class
     {
         return GameObject.all.Where(g => g.live).Select(g => g.GetComponent<T>()).First(c => c != null);
