@@ -16,6 +16,7 @@ static class Game
         string folder = Path.Combine(Path.GetTempPath(), "blocks-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", folder);
         Chunk.differs = null;
+        Chunk.isClient = EntityManager.isClient = false;
         EngineLoop.Load(MainScene.Build);
         EngineLoop.Step(1);
         return folder;

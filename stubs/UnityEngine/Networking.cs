@@ -205,8 +205,11 @@ namespace UnityEngine.Networking
             {
                 Socket s = tcp.Client;
                 if (s.Poll(0, SelectMode.SelectRead) && s.Available == 0) return false;
-                byte[] buffer = new byte[s.Available];
-                received.AddRange(new ArraySegment<byte>(buffer, 0, s.Receive(buffer)));
+                if (s.Available > 0)
+                {
+                    byte[] buffer = new byte[s.Available];
+                    received.AddRange(new ArraySegment<byte>(buffer, 0, s.Receive(buffer)));
+                }
             }
             catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
             {
