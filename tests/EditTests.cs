@@ -54,17 +54,12 @@ public class EditTests
         Vector3 free = EntityManager.entities[EntityManager.entities.Count - 1].transform.position;
         EngineLoop.Enter("Stop");
         EngineLoop.Step(3);
-        Assert.False(NetworkServerActive());
+        Assert.False(UnityEngine.Networking.NetworkServer.active);
 
         EngineLoop.Enter("Host");
         EngineLoop.Step(30);
         Assert.Equal(1, Game.Block(cell));
         Assert.Contains(EntityManager.entities, e => e.id == 0 && (e.transform.position - free).magnitude < 0.02f);
-    }
-
-    static bool NetworkServerActive()
-    {
-        return UnityEngine.Networking.NetworkServer.active;
     }
 
     [Fact]
