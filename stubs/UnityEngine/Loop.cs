@@ -114,9 +114,12 @@ namespace UnityEngine
             pressed = null;
             CrossPlatformInputManager.pressed = null;
             Input.mouseDown = false;
-            foreach (Object o in destroying.ToArray()) Remove(o as GameObject ?? ((Component)o).gameObject);
-            destroying.Clear();
-            Collider.all.RemoveAll(c => c.gameObject.destroyed);
+            if (destroying.Count > 0)
+            {
+                foreach (Object o in destroying.ToArray()) Remove(o as GameObject ?? ((Component)o).gameObject);
+                destroying.Clear();
+                Collider.all.RemoveAll(c => c.gameObject.destroyed);
+            }
             if (reload)
             {
                 reload = false;

@@ -200,7 +200,8 @@ namespace UnityEngine
             {
                 foreach (GameObject g in GameObject.all)
                 {
-                    if (g.tag == "MainCamera" && g.live && g.activeInHierarchy && g.GetComponent<Camera>() != null) return g.GetComponent<Camera>();
+                    Camera c = g.GetComponent<Camera>();
+                    if (c != null && g.tag == "MainCamera" && g.live && g.activeInHierarchy) return c;
                 }
                 return null;
             }
