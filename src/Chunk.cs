@@ -1029,7 +1029,7 @@ public class Chunk : MonoBehaviour {
 				
 			}
 		}
-        if (enghost) giveup = 0;
+        giveup = 0;
 		return cell;
 
 	}

@@ -82,22 +82,13 @@ public class EditTests
     }
 
     [Fact]
-    public void RemovalOnASlopeStepsAlongTheRayAndGivesUpAfterFourInARow()
+    public void RemovalOnASlopeRemovesTheCellOneStepAlongTheRay()
     {
         Game.Load();
         Chunk.Init();
         Chunk c = Game.NewChunk(Vector3.zero);
-        Vector3 slope = new Vector3(-1, 1, 0).normalized, dir = new Vector3(1, -1, 0).normalized;
-        for (int i = 0; i < 4; i++)
-        {
-            c.blocks[3, 50, 3] = 1;
-            Assert.Equal(new Vector3(3, 50, 3), c.putBlock(new Vector3(2.6f, 50.6f, 3), slope, 0, dir));
-            Assert.Equal(0, c.blocks[3, 50, 3]);
-        }
         c.blocks[3, 50, 3] = 1;
-        Assert.Equal(new Vector3(8, 0, 8), c.putBlock(new Vector3(2.6f, 50.6f, 3), slope, 0, dir));
-        Assert.Equal(1, c.blocks[3, 50, 3]);
-        Assert.Equal(new Vector3(3, 50, 3), c.putBlock(new Vector3(2.6f, 50.6f, 3), slope, 0, dir));
+        Assert.Equal(new Vector3(3, 50, 3), c.putBlock(new Vector3(2.6f, 50.6f, 3), new Vector3(-1, 1, 0).normalized, 0, new Vector3(1, -1, 0).normalized));
         Assert.Equal(0, c.blocks[3, 50, 3]);
     }
 }
