@@ -5,9 +5,8 @@ public class PlayTests
 {
     static float Ground(Vector3 p)
     {
-        Chunk c = Chunk.chunks[Chunk.getChunkId(p)];
         int k = Chunk.MAX_HEIGHT - 1;
-        while (c.blocks[(int)Mathf.Round(p.x) - (int)c.transform.position.x, k, (int)Mathf.Round(p.z) - (int)c.transform.position.z] == 0) k--;
+        while (Game.Block(Game.Round(new Vector3(p.x, k, p.z))) == 0) k--;
         return k + 0.5f;
     }
 
