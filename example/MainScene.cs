@@ -38,6 +38,9 @@ public static class MainScene
         GameObject manager = new GameObject("NetworkManager");
         NetworkManager nm = manager.AddComponent<NetworkManager>();
         nm.playerPrefab = player;
+        // The host that Client joins, as the scene sets it on the manager: this machine unless
+        // HOST_ADDRESS names another.
+        nm.networkAddress = System.Environment.GetEnvironmentVariable("HOST_ADDRESS") ?? nm.networkAddress;
         manager.AddComponent<TestGameGUI>().nm = nm;
         manager.AddComponent<EntityManager>().blockPrefabs1 = new[] { freeBlock, creature };
         manager.AddComponent<WorldGenerator>().one_chunk = chunk;

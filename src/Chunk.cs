@@ -113,7 +113,7 @@ public class Chunk : MonoBehaviour {
             return;
         }
 
-        FileStream fs = new FileStream(Application.persistentDataPath+"/"+"terrain.bin", FileMode.Open);
+        using FileStream fs = new FileStream(Application.persistentDataPath+"/"+"terrain.bin", FileMode.Open);
         BinaryReader br = new BinaryReader(fs);
         int cs = br.ReadInt32();
         Debug.Log("c:"+cs);
@@ -291,6 +291,7 @@ public class Chunk : MonoBehaviour {
                         if (k < 21)
                         {
                             blocks[i, k, j] = 1;
+                            height[i, j] = k + 1;
                         }
                         if (k < 20)
                         {
@@ -329,8 +330,7 @@ public class Chunk : MonoBehaviour {
                 if(UnityEngine.Random.Range(0, 100) < 10)Debug.Log(hoge);
                 int a = mr.Next() % 8;
                 int b = mr.Next() % 8;
-                // Uses height[a, b] as the spawn height. Only mountain generation fills that
-                // array; in flat mode it stays 0.
+                // Uses height[a, b], the number of filled cells in that column, as the spawn height.
                 EntityManager.Spawn(0, 1, new Vector3(a, height[a, b], b) + transform.position, Quaternion.Euler(0, mr.Next() % 360, 0));
             }
 
@@ -804,6 +804,7 @@ public class Chunk : MonoBehaviour {
 		m.uv=uvs.ToArray ();
 		m.triangles = ids.ToArray();
 		m.RecalculateNormals ();
+		Destroy(mf.sharedMesh);
 		mf.sharedMesh = m;
 		mc.sharedMesh = m;
 

@@ -118,7 +118,7 @@ public class EntityManager : MonoBehaviour
         {
             return;
         }
-        FileStream file = new FileStream(Application.persistentDataPath + "/entities.bin", FileMode.Open);
+        using FileStream file = new FileStream(Application.persistentDataPath + "/entities.bin", FileMode.Open);
 
         BinaryReader reader = new BinaryReader(file);
 

@@ -16,7 +16,8 @@ public class TestGameGUI : MonoBehaviour {
 
     void OnGUI()
     {
-        // Shows this machine's own address, the same one that Host and Client connect on below.
+        // Shows this machine's own address, the one that Host listens on below. Client connects
+        // to the host's address set on the manager.
         GUI.Label(new Rect(0, 0, 100, 30), Network.player.ipAddress);
 
         if (!nm.isNetworkActive)
@@ -31,7 +32,6 @@ public class TestGameGUI : MonoBehaviour {
 
             if (GUI.Button(new Rect((Screen.width/2 - 100), (Screen.height/2-20+50),200,40), "Client"))
             {
-                nm.networkAddress = Network.player.ipAddress;
                 nm.StartClient();
             }
         }

@@ -11,7 +11,7 @@ public class WorldSender : NetworkBehaviour {
 
     private float c = 10.0f;
 
-    [RPC]
+    [ClientRpc]
     public void RpcGetMap(byte[] maps,Vector3 p)
     {
         Debug.Log(p);
@@ -24,7 +24,7 @@ public class WorldSender : NetworkBehaviour {
             return;
         }
         
-        RpcGetMap(new byte[] { (byte)(0xb7),(byte)(0xde),(byte)(0x19) }, new Vector3(1,8,3));
+        CallRpcGetMap(new byte[] { (byte)(0xb7),(byte)(0xde),(byte)(0x19) }, new Vector3(1,8,3));
         index++;
     }
 	
@@ -36,9 +36,9 @@ public class WorldSender : NetworkBehaviour {
         // only there.
         if (!isLocalPlayer && isServer)
         {
-            // c restarts at zero after a send, so it is compared with lastMessageTime plus one
-            // second.
-            if (c > connectionToClient.lastMessageTime + 1.0f)
+            // c counts the seconds since the last send and lastMessageTime is when the client last
+            // spoke, so a send waits one second after each.
+            if (c > 1.0f && Time.time > connectionToClient.lastMessageTime + 1.0f)
             {
                 send();
                 c = 0.0f;
@@ -58,5 +58,42 @@ public class WorldSender : NetworkBehaviour {
 
     private void UNetVersion()
     {
+    }
+
+    protected static void InvokeRpcRpcGetMap(NetworkBehaviour obj, NetworkReader reader)
+    {
+        if (!NetworkClient.active)
+        {
+            Debug.LogError("RPC RpcGetMap called on server.");
+            return;
+        }
+        ((WorldSender)obj).RpcGetMap(reader.ReadBytesAndSize(), reader.ReadVector3());
+    }
+
+    public void CallRpcGetMap(byte[] maps, Vector3 p)
+    {
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("RPC Function RpcGetMap called on client.");
+            return;
+        }
+
+        NetworkWriter writer = new NetworkWriter();
+        writer.Write((short)0);
+        writer.Write((short)2);
+        writer.WritePackedUInt32((uint)kRpcRpcGetMap);
+        writer.Write(GetComponent<NetworkIdentity>().netId);
+
+        writer.WriteBytesFull(maps);
+        writer.Write(p);
+        this.SendRPCInternal(writer, 0, "RpcGetMap");
+    }
+
+    static int kRpcRpcGetMap = -687962604;
+
+    static WorldSender()
+    {
+        NetworkBehaviour.RegisterRpcDelegate(typeof(WorldSender), kRpcRpcGetMap, new NetworkBehaviour.CmdDelegate(WorldSender.InvokeRpcRpcGetMap));
+        NetworkCRC.RegisterBehaviour("WorldSender", 0);
     }
 }

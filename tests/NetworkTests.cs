@@ -1,5 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -42,27 +45,58 @@ public class NetworkTests
         host.OutputDataReceived += (sender, e) => { lock (log) log.AppendLine(e.Data); };
         host.BeginOutputReadLine();
         Func<string> hostLog = () => { lock (log) return log.ToString(); };
+        TextWriter output = Console.Out;
+        var console = new StringWriter();
         try
         {
-            host.StandardInput.Write("Host\nwait 4\nItem 1\nclick 640 360\nwait 0.5\nItem 3\nclick 800 300\n");
+            host.StandardInput.Write("Host\nwait 8\nItem 1\nclick 640 360\nwait 0.5\nclick 500 300\nwait 0.5\nItem 3\nclick 800 300\n");
             host.StandardInput.Flush();
             Until(() => hostLog().Contains("free block"));
             Match put = Regex.Match(hostLog(), @"someone put the block at\((\S+), (\S+), (\S+)\)");
             Func<int, float> at = i => float.Parse(put.Groups[i].Value, System.Globalization.CultureInfo.InvariantCulture);
             Vector3 cell = new Vector3(at(1), at(2), at(3));
 
+            Console.SetOut(console);
             EngineLoop.Enter("Client");
             Until(() => Chunk.chunks != null && Chunk.isInited() && EntityManager.entities.Exists(e => e.id == 0));
             Assert.True(Chunk.isClient);
             Assert.Equal(1, Game.Block(cell));
 
+            // The host edited two chunks, so two maps come, a second or so apart.
+            Func<int> maps = () => Regex.Matches(console.ToString(), @"\(1\.0, 8\.0, 3\.0\)").Count;
+            Until(() => maps() > 0);
+            var gap = Stopwatch.StartNew();
+            Until(() => maps() > 1);
+            Assert.True(gap.Elapsed.TotalSeconds < 5, "the second map came after " + gap.Elapsed.TotalSeconds + " s");
+
             EngineLoop.Step(60);
             Game.Click("Item 2", 1000, 360);
-            Until(() => Regex.Matches(hostLog(), "someone put the block at").Count > 2);
+            Until(() => Regex.Matches(hostLog(), "someone put the block at").Count > 4);
         }
         finally
         {
+            Console.SetOut(output);
             host.Kill();
+        }
+    }
+
+    [Fact]
+    public void ClientJoinsTheHostAddressSetForTheSceneNotItsOwn()
+    {
+        var remote = new TcpListener(IPAddress.Parse("127.0.0.2"), 7777);
+        remote.Start();
+        Environment.SetEnvironmentVariable("HOST_ADDRESS", "127.0.0.2");
+        try
+        {
+            Game.Load();
+            EngineLoop.Enter("Client");
+            EngineLoop.Step(2);
+            Assert.True(remote.Pending());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOST_ADDRESS", null);
+            remote.Stop();
         }
     }
 }

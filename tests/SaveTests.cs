@@ -29,6 +29,27 @@ public class SaveTests
     }
 
     [Fact]
+    public void FlatChunkSpawnsItsCreaturesOnTheGround()
+    {
+        Game.Load();
+        Chunk.Init();
+        float x = 0;
+        while (Mathf.PerlinNoise((x + 300) * 0.0183f, 300 * 0.0183f) >= 0.3f) x += 8;
+        Chunk.terrainGenerationType = GenerationType.FLAT;
+        try
+        {
+            Chunk c = Game.NewChunk(new Vector3(x, 0, 0));
+            Assert.Equal(new byte[] { 2, 1, 0 }, new[] { c.blocks[5, 19, 2], c.blocks[5, 20, 2], c.blocks[5, 21, 2] });
+        }
+        finally
+        {
+            Chunk.terrainGenerationType = GenerationType.MOUNTAIN;
+        }
+        Assert.Equal(2, EntityManager.entities.Count);
+        Assert.All(EntityManager.entities, e => Assert.Equal(21, e.transform.position.y));
+    }
+
+    [Fact]
     public void ChunkSaveThenLoadGivesBackBlocksAndEdits()
     {
         Game.Load();

@@ -116,7 +116,8 @@ namespace UnityEngine
             Input.mouseDown = false;
             if (destroying.Count > 0)
             {
-                foreach (Object o in destroying.ToArray()) Remove(o as GameObject ?? ((Component)o).gameObject);
+                // A destroyed mesh holds nothing to release here.
+                foreach (Object o in destroying.ToArray()) if (!(o is Mesh)) Remove(o as GameObject ?? ((Component)o).gameObject);
                 destroying.Clear();
                 Collider.all.RemoveAll(c => c.gameObject.destroyed);
             }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Mesh
+    public class Mesh : Object
     {
         Vector3[] points = new Vector3[0];
         internal Vector3 min, max;
