@@ -322,12 +322,12 @@ public class Chunk : MonoBehaviour {
 		}
 
         //spawn entities!;
-        float hoge=Mathf.PerlinNoise((transform.position.x+300)*0.0183f,(transform.position.z+300)*0.0183f);
+        float spawnNoise=Mathf.PerlinNoise((transform.position.x+300)*0.0183f,(transform.position.z+300)*0.0183f);
         for(int count=0; count < 2; count++)
         {
-            if (hoge < 0.3f)
+            if (spawnNoise < 0.3f)
             {
-                if(UnityEngine.Random.Range(0, 100) < 10)Debug.Log(hoge);
+                if(UnityEngine.Random.Range(0, 100) < 10)Debug.Log(spawnNoise);
                 int a = mr.Next() % 8;
                 int b = mr.Next() % 8;
                 // Uses height[a, b], the number of filled cells in that column, as the spawn height.
@@ -341,7 +341,7 @@ public class Chunk : MonoBehaviour {
         updated = false;
 	}
 
-	bool getId(int x,int y,int z){
+	bool isEmpty(int x,int y,int z){
 		Chunk c;
 		if (chunks.TryGetValue (getChunkId( new Vector3(x,y,z)),out c)) {
 			Vector3 p = new Vector3(x,y,z) - c.transform.position;
@@ -904,31 +904,31 @@ public class Chunk : MonoBehaviour {
 	/// </summary>
 	public Vector3 putBlock(Vector3 pos, Vector3 normal, byte type,Vector3 dir){
         Debug.Log(updatedchunks.Count);
-        bool enghost=false;
+        bool faceHit=false;
 
         Vector3 dif = (normal - Vector3.up);
         if (dif.magnitude < 0.2f)
-            enghost = true;
+            faceHit = true;
 
         dif = (normal - Vector3.down);
         if (dif.magnitude < 0.2f)
-            enghost = true;
+            faceHit = true;
 
         dif = (normal - Vector3.left);
         if (dif.magnitude < 0.2f)
-            enghost = true;
+            faceHit = true;
 
         dif = (normal - Vector3.right);
         if (dif.magnitude < 0.2f)
-            enghost = true;
+            faceHit = true;
 
         dif = normal - Vector3.forward;
         if (dif.magnitude < 0.2f)
-            enghost = true;
+            faceHit = true;
 
         dif = (normal - Vector3.back);
         if (dif.magnitude < 0.2f)
-            enghost = true;
+            faceHit = true;
 
         // After more than three such retries in a row, it gives up and returns (8, 0, 8) without
         // editing.
@@ -939,7 +939,7 @@ public class Chunk : MonoBehaviour {
         }
 
 		Vector3 p = pos;
-		if (enghost) {
+		if (faceHit) {
 			if (type == 0) {
 			p -= normal*0.5f;
 			}
