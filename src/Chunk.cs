@@ -346,7 +346,7 @@ public class Chunk : MonoBehaviour {
 		if (chunks.TryGetValue (getChunkId( new Vector3(x,y,z)),out c)) {
 			Vector3 p = new Vector3(x,y,z) - c.transform.position;
 
-			p += 1 * Vector3.one;
+			p += Vector3.one;
 
 			p = new Vector3 (Mathf.Floor (p.x), Mathf.Floor (p.y), Mathf.Floor (p.z));
 
@@ -948,7 +948,7 @@ public class Chunk : MonoBehaviour {
 			}
 		} else if (type == 0) {
             giveup += 1;
-            p += new Vector3(dir.x, dir.y, dir.z);
+            p += dir;
         }
 		// Blocks are centred on integer coordinates (faces sit at ±0.5), so rounding to the
 		// nearest integer picks the cell. For example, 3.4 rounds to 3 and 3.6 to 4.
@@ -968,7 +968,7 @@ public class Chunk : MonoBehaviour {
                 if(!updatedchunks.Contains(chunks[chunkPos]))updatedchunks.Add(chunks[chunkPos]);
 
                 // The edit is logged with the edited cell, as setBlockAt replays it.
-                differs.Add(new Differ((int)cell.x,(int)cell.y,(int)cell.z,(int)type));
+                differs.Add(new Differ((int)cell.x,(int)cell.y,(int)cell.z,type));
 
 
 

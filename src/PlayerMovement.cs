@@ -320,7 +320,7 @@ public class PlayerMovement : NetworkBehaviour {
         }
         else
         {
-            Vector2 sp = (Vector2)Input.mousePosition;
+            Vector2 sp = Input.mousePosition;
             if (Input.GetMouseButtonDown(0))
             {
                 
@@ -430,7 +430,7 @@ public class PlayerMovement : NetworkBehaviour {
 				Vector3 p = Chunk.getChunkId (transform.position + new Vector3 (i * 8, 0, j * 8));
 				if (!Chunk.chunks.ContainsKey (p)) {
                         c++;
-					Instantiate ((Object)one_chunk, p * 8, Quaternion.identity);
+					Instantiate (one_chunk, p * 8, Quaternion.identity);
 					}
 			}
 		}
@@ -830,8 +830,7 @@ public class PlayerMovement : NetworkBehaviour {
     
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool result = default(bool);
-        return result;
+        return false;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

@@ -24,7 +24,7 @@ public class WorldSender : NetworkBehaviour {
             return;
         }
         
-        CallRpcGetMap(new byte[] { (byte)(0xb7),(byte)(0xde),(byte)(0x19) }, new Vector3(1,8,3));
+        CallRpcGetMap(new byte[] { 0xb7, 0xde, 0x19 }, new Vector3(1,8,3));
         index++;
     }
 	
